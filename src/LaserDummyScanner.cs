@@ -81,10 +81,8 @@ namespace LaserScanLib
                         {
                             next = subParameters.Length;
                         }
-                        // With a leading single quote the substring still holds that quote, and
-                        // the Trim('"') below strips only double quotes.
                         oriScannerClass = subParameters.Substring(0, next).Trim();
-                        oriScannerClass = oriScannerClass.Trim('"');
+                        oriScannerClass = oriScannerClass.Trim('"', '\'');
                     }
                 }
             }
@@ -95,6 +93,8 @@ namespace LaserScanLib
             {
                 this._ScannerOriginal = LaserScanner.CreateScannerInterface(this._ScannerNamerOriginal, null, 0, null);
                 this.CoordinateSystem = this._ScannerOriginal.CoordinateSystem;
+                if (System.IO.File.Exists(this.ConfigFileName))
+                    this.Configuration = new Deserializer().Deserialize<LaserScannerConfiguration>(System.IO.File.ReadAllText(this.ConfigFileName));
             }
             catch (Exception excep)
             {
@@ -108,6 +108,8 @@ namespace LaserScanLib
         protected override void DoSendCommandScannerSpecific(ScanCommand cmd)
         {
             this._current = cmd;
+            // A cancel that is still pending from an earlier Disconnect must not stop this replay.
+            this._cancelationPending = false;
             if (cmd == null)
             {
                 throw new LaserScanLibException("unsupported command " + cmd?.GetType(), null);
@@ -137,8 +139,7 @@ namespace LaserScanLib
                 throw new System.Exception("Could not find Dummy-Input:" + file);
             }
 
-            // A Disconnect during replay stops line delivery early. The flag is reset here so the
-            // next command replays fully.
+            // A Disconnect during replay stops line delivery early.
             foreach (var l in this.Result.Lines)
             {
                 if (this._cancelationPending)

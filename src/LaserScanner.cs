@@ -527,7 +527,7 @@ namespace LaserScanLib
                 {
                     // Polls every 500 ms until the scan thread has left ReadData. With no timeout,
                     // this waits as long as the thread stays alive.
-                    while (t!=null && t.IsAlive)
+                    while (t!=null && t.IsAlive && !ReferenceEquals(t, System.Threading.Thread.CurrentThread))
                     {
                         Thread.Sleep(500);
                     }

@@ -14,9 +14,9 @@ namespace LaserScanLib.Util
 
         public static DateTime ConvertToDateTime(long timestamp)
         {
-            // Takes the timestamp as a count of ticks divided by 10000, and uses the result as
-            // ticks from year 1. It is not the inverse of ConvertToTimestamp.
-            return new DateTime(timestamp / TimeSpan.TicksPerMillisecond);
+            // Adds the seconds to the Unix epoch taken as local time, the inverse of
+            // ConvertToTimestamp.
+            return new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime().AddSeconds(timestamp);
         }
     }
 }

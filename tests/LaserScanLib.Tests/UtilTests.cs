@@ -65,5 +65,13 @@ namespace LaserScanLib.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void TimestampConvertsBackToTheSameDate()
+        {
+            DateTime d = new DateTime(2021, 7, 14, 13, 45, 30);
+
+            Assert.Equal(d, TimestampHelper.ConvertToDateTime(TimestampHelper.ConvertToTimestamp(d)));
+        }
     }
 }
