@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace LaserScanLib
 {
     public class ScanResult
     {
-        #region private properties
-
-        private Int32 _totalPointCount;
-
-        #endregion private properties
-
         #region public properties
 
         /// <summary>
@@ -22,7 +17,7 @@ namespace LaserScanLib
 
         /// <summary>
         /// Once a ScanCloud is set, the count comes from the cloud and no longer from the points
-        /// added through addLine.
+        /// of Lines.
         /// </summary>
         public int TotalPointCount
         {
@@ -31,7 +26,7 @@ namespace LaserScanLib
                 if (ScanCloud != null)
                     return ScanCloud.getPoints3().Length;
                 else
-                    return _totalPointCount;
+                    return Lines.Sum(l => l.Points.Count);
             }
         }
 
@@ -60,9 +55,6 @@ namespace LaserScanLib
         public void addLine(ScanLine line)
         {
             Lines.Add(line);
-            // The running count grows only through addLine; lines added straight to Lines are not
-            // counted.
-            _totalPointCount += line.Points.Count;
         }
     }
 }
