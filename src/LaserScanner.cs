@@ -708,7 +708,7 @@ namespace LaserScanLib
                     try
                     {
                         string ns = System.IO.Path.GetFileNameWithoutExtension(fn);
-                        Assembly a = System.Reflection.Assembly.Load(ns);
+                        Assembly a = System.Reflection.Assembly.LoadFrom(fn);
                         if (a == null) return null;
                         if (a == Assembly.GetExecutingAssembly()) continue;
                         String tn = ns + ".LaserScanner";

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 
@@ -32,7 +33,8 @@ namespace LaserScanLib
 
         public static void WritePlyFile(this ScanResult @this, string filename, WritePlyFileColorizing colorOption)
         {
-            // check for . as decimal separator
+            // check for . as decimal separator; the caller's culture is restored at the end
+            CultureInfo callerCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
             StreamWriter sw = null;
@@ -42,9 +44,8 @@ namespace LaserScanLib
 
                 sw.WriteLine("ply");
                 sw.WriteLine("format ascii 1.0");
-                // The header count comes from TotalPointCount, but the body writes the points of
-                // Lines. If a ScanCloud is set, the two can disagree.
-                sw.WriteLine("element vertex {0}", @this.TotalPointCount);
+                // The header counts the points of Lines, which the body writes.
+                sw.WriteLine("element vertex {0}", @this.Lines.Sum(l => l.Points.Count));
                 sw.WriteLine("property float x");
                 sw.WriteLine("property float y");
                 sw.WriteLine("property float z");
@@ -118,12 +119,14 @@ namespace LaserScanLib
             finally
             {
                 if (sw != null) sw.Close();
+                Thread.CurrentThread.CurrentCulture = callerCulture;
             }
         }
 
         public static void WriteDebug(this ScanResult @this, string filename)
         {
-            // check for . as decimal separator
+            // check for . as decimal separator; the caller's culture is restored at the end
+            CultureInfo callerCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
             StreamWriter sw = null;
@@ -136,6 +139,7 @@ namespace LaserScanLib
             finally
             {
                 if (sw != null) sw.Close();
+                Thread.CurrentThread.CurrentCulture = callerCulture;
             }
         }
     }

@@ -71,9 +71,8 @@ namespace LaserScanLib.Util
                         file2.LastAccessTime);
                     break;
                 case (int)CompareBy.FileSize:
-                    // The size difference is narrowed to int. Convert.ToInt32 throws
-                    // OverflowException when two files differ by more than int.MaxValue bytes.
-                    returnVal = Convert.ToInt32(file1.Length - file2.Length);
+                    // The size difference is clamped to the range of int.
+                    returnVal = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, file1.Length - file2.Length));
                     break;
                 default:
                     // Names are compared by the invariant culture and are case-sensitive.

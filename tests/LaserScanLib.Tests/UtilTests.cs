@@ -59,6 +59,12 @@ namespace LaserScanLib.Tests
 
                 Assert.True(byName.Compare(a, b) < 0);
                 Assert.Equal(7, bySize.Compare(a, b));
+
+                using (FileStream big = File.Create(Path.Combine(dir, "big.txt")))
+                    big.SetLength(3L * 1024 * 1024 * 1024);
+                FileInfo bigFile = new FileInfo(Path.Combine(dir, "big.txt"));
+                Assert.True(bySize.Compare(bigFile, b) > 0);
+                Assert.True(bySize.Compare(b, bigFile) < 0);
             }
             finally
             {
