@@ -806,7 +806,7 @@ namespace LaserScanLib
             string fname = ImplementationFileDirectory + "\\" + lname + ".dll";
             if (!System.IO.File.Exists(fname))
             {
-                fname = fname = CurrentDirectory + "\\" + lname + ".dll";
+                fname = CurrentDirectory + "\\" + lname + ".dll";
                 if (!System.IO.File.Exists(fname))
                 {
                     return null;

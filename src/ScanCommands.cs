@@ -106,9 +106,7 @@ namespace LaserScanLib
             // meaningful.
             get
             {
-                double result = 0;
-                result = Math.Ceiling(Math.Abs(this.LaserMovementMax - this.LaserMovementMin) / this.LaserMovementStepWidth);
-                return (int)result;
+                return (int)Math.Ceiling(Math.Abs(this.LaserMovementMax - this.LaserMovementMin) / this.LaserMovementStepWidth);
             }
         }
 	
@@ -639,8 +637,7 @@ namespace LaserScanLib
             }
 
             // Capped at 1.0 in case the actual lines exceed the estimate.
-            double result = Math.Min(1.0, (double)estWorkload / (double)this._LinesExpected);
-            return result;
+            return Math.Min(1.0, (double)estWorkload / this._LinesExpected);
         }
     }
     #endregion

@@ -92,13 +92,11 @@ namespace LaserScanLib.Util
 
             float[] result = new float[inFloatBytes.Length / 4];
 
-            float f;
             for (int i = 0; i < result.Length; i++)
             {
                 try
                 {
-                    f = BitConverter.ToSingle(inFloatBytes, i * 4);
-                    result[i] = f;
+                    result[i] = BitConverter.ToSingle(inFloatBytes, i * 4);
                 }
                 // input bytes are not string representations of floats
                 catch (Exception)
@@ -156,13 +154,11 @@ namespace LaserScanLib.Util
 
             UInt32[] result = new UInt32[inBytes.Length / 4];
 
-            UInt32 u32;
             for (int i = 0; i < result.Length; i++)
             {
                 try
                 {
-                    u32 = BitConverter.ToUInt32(inBytes, i * 4);
-                    result[i] = u32;
+                    result[i] = BitConverter.ToUInt32(inBytes, i * 4);
                 }
                 // input bytes are not representations of unsigned ints
                 catch (Exception)

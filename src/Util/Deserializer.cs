@@ -19,8 +19,7 @@ namespace LaserScanLib.Util
             // while parsing.
             xmlReader.XmlResolver = null;
 
-            T t = Deserialize<T>(xmlReader);
-            return (t);
+            return Deserialize<T>(xmlReader);
         }
 
         public T Deserialize<T>(Stream stream) where T : class
@@ -31,8 +30,7 @@ namespace LaserScanLib.Util
             XmlTextReader xmlReader = new XmlTextReader(stream);
             xmlReader.XmlResolver = null;
 
-            T t = Deserialize<T>(xmlReader);
-            return (t);
+            return Deserialize<T>(xmlReader);
         }
 
         /// <summary>
@@ -80,12 +78,10 @@ namespace LaserScanLib.Util
 
         void serializer_UnknownElement(object sender, XmlElementEventArgs e)
         {
-            XmlElement element = e.Element;
         }
 
         void serializer_UnknownAttribute(object sender, XmlAttributeEventArgs e)
         {
-            XmlAttribute attr = e.Attr;
         }
 
         void serializer_UnreferencedObject(object sender, UnreferencedObjectEventArgs e)

@@ -27,7 +27,7 @@ namespace LaserScanLib.Util
         /// <summary>
         /// the type of information that the compare will compare off
         /// </summary>
-        private int _CompareBy;
+        private CompareBy _CompareBy;
 
         #endregion
 
@@ -43,7 +43,7 @@ namespace LaserScanLib.Util
         public FileInfoComparer(CompareBy compareBy)
         {
             //store the criteria that was passed in
-            _CompareBy = (int)compareBy;
+            _CompareBy = compareBy;
         }
 
         //implement the generic IComparer using FileInfo as the type
@@ -58,19 +58,19 @@ namespace LaserScanLib.Util
             //determine which criteria to use to do the comparing
             switch (_CompareBy)
             {
-                case (int)CompareBy.LastWriteTime:
+                case CompareBy.LastWriteTime:
                     returnVal = DateTime.Compare(file1.LastWriteTime,
                         file2.LastWriteTime);
                     break;
-                case (int)CompareBy.CreationTime:
+                case CompareBy.CreationTime:
                     returnVal = DateTime.Compare(file1.CreationTime,
                         file2.CreationTime);
                     break;
-                case (int)CompareBy.LastAccessTime:
+                case CompareBy.LastAccessTime:
                     returnVal = DateTime.Compare(file1.LastAccessTime,
                         file2.LastAccessTime);
                     break;
-                case (int)CompareBy.FileSize:
+                case CompareBy.FileSize:
                     // The size difference is clamped to the range of int.
                     returnVal = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, file1.Length - file2.Length));
                     break;
